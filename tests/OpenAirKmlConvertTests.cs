@@ -92,9 +92,9 @@ namespace Igc2GoogleEarth.Tests
                     new[] { "11,48,610", "11,48.1666666666667,610", "11.1666666666667,48.1666666666667,610", "11.1666666666667,48,610", "11,48,610" },
                     kmz.Coordinates(Restricted + "/k:Placemark[k:name='Oben: 610 MSL']//k:coordinates"));
                 Assert.Equal("#AsR", kmz.Text(Restricted + "/k:Placemark[k:name='Oben: 610 MSL']/k:styleUrl"));
-                var walls = kmz.All(Restricted + "/k:Placemark[k:name='Seite']/k:MultiGeometry/k:Polygon");
-                Assert.Equal(4, walls.Count);
-                Assert.Equal(new[] { "11,48,0", "11,48,610", "11,48.1666666666667,610", "11,48.1666666666667,0", "11,48,0" }, walls[0].SelectSingleNode(".//k:coordinates", kmz.Names).InnerText.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                const string Walls = Restricted + "/k:Placemark[k:name='Seite']/k:MultiGeometry/k:Polygon";
+                Assert.Equal(4, kmz.All(Walls).Count);
+                Assert.Equal(new[] { "11,48,0", "11,48,610", "11,48.1666666666667,610", "11,48.1666666666667,0", "11,48,0" }, kmz.Coordinates("(" + Walls + ")[1]//k:coordinates"));
                 Assert.Equal("11,48,611", kmz.Text(Restricted + "/k:Placemark[k:name='Sperrgebiet']/k:Point/k:coordinates"));
 
                 // DC circle: 73 points 5 NM around the centre, the last on the first, 72 walls.

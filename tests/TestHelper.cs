@@ -59,7 +59,7 @@ namespace Igc2GoogleEarth.Tests
     /// </summary>
     internal sealed class FormAnswer : IDisposable
     {
-        internal readonly List<string> Messages = new List<string>();
+        private readonly List<string> messages = new List<string>();
         private readonly Thread thread;
         private readonly Action<Form> handleDialog;
         private volatile bool stop;
@@ -98,9 +98,9 @@ namespace Igc2GoogleEarth.Tests
                     if (form.GetType().Name.EndsWith("MessageBoxForm", StringComparison.Ordinal))
                     {
                         handled.Add(form);
-                        lock (Messages)
+                        lock (messages)
                         {
-                            Messages.Add((string)Fields.Get(form, "msgbox_text"));
+                            messages.Add((string)Fields.Get(form, "msgbox_text"));
                         }
 
                         // Closed, a message box answers neither Yes nor OK, which the converters read
@@ -120,9 +120,9 @@ namespace Igc2GoogleEarth.Tests
         {
             get
             {
-                lock (Messages)
+                lock (messages)
                 {
-                    return Messages.ToArray();
+                    return messages.ToArray();
                 }
             }
         }
