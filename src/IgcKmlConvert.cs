@@ -456,7 +456,7 @@ namespace Igc2GoogleEarth
 									// The first valid fix only seeds trackLast. Lines and track
 									// points are emitted for the previous fix once a following fix
 									// is accepted.
-									if (!firstRecord && trackLast.Latitude != trackThis.Latitude && trackLast.Longitude != trackThis.Longitude)
+									if (!firstRecord && (trackLast.Latitude != trackThis.Latitude || trackLast.Longitude != trackThis.Longitude))
 									{
 										// This and last records valid
 										// Add waypoint
@@ -469,7 +469,7 @@ namespace Igc2GoogleEarth
 										if (distance > MinimumTurnDistance)
 										{
 											// Gradient = Atan(altitude change / horizontal distance)
-											gradient = (int)Math.Round(Math.Atan((trackLast.Altitude - trackThis.Altitude) / distance) / DegreesToRadians);
+											gradient = (int)Math.Round(Math.Atan((trackThis.Altitude - trackLast.Altitude) / distance) / DegreesToRadians);
 										}
 										else
 										{
@@ -727,6 +727,7 @@ namespace Igc2GoogleEarth
 						ZipFile kmzFile = ZipFile.Read(kmlPathName + ".kmz");
 						kmzFile.AddFile(kmlFolder + ".kml", String.Empty);
 						kmzFile.Save();
+						kmzFile.Dispose();
 						File.Delete(kmlFolder + ".kml");
 					}
 				}

@@ -1,6 +1,8 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -112,6 +114,43 @@ namespace Igc2GoogleEarth.Tests
                 Assert.Contains("GpsAcc.: 11 m", points[0].SelectSingleNode("k:description", kmz.Names).InnerText);
 
                 Assert.Contains("Max Mustermann", kmz.Text("/k:kml/k:Document/k:description"));
+            }
+        }
+
+        [Fact]
+        public void AFixFlownDueNorthIsKeptAndAClimbRaisesTheNose()
+        {
+            using (var folder = new TempFolder())
+            {
+                // Three fixes due north, 185 m apart, climbing 10 m each.
+                string status = Convert(
+                    folder.Write("north.igc", "HFDTE150826", "B1000004800000N01100000EA0100001050", "B1000054800100N01100000EA0101001060", "B1000104800200N01100000EA0102001070"),
+                    new FormProgress("IGC->KML Konvertierung", "Beginn der Konvertierung", 1));
+
+                Assert.Equal("OK", status);
+                var kmz = new Kmz(Path.Combine(folder.Path, "north.kmz"));
+                Assert.Equal(new[] { "11,48,1050", "11,48.0016666666667,1060" }, kmz.Coordinates("//k:Placemark[k:name='Flug']//k:coordinates"));
+                Assert.Equal(new[] { "0 3 0", "0 3 0" }, kmz.All("//gx:Track/gx:angles").Cast<System.Xml.XmlNode>().Select(n => n.InnerText));
+            }
+        }
+
+        [Fact]
+        public void LineHeightsKeepTheirDecimalPointUnderAGermanCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var kmlFile = new KmlDocument("line");
+                var line = new ExportLine(kmlFile, kmlFile.DocumentElement, true, "Bodenlinie", "GroundLine", "relativeToGround", "0");
+                line.AddPoint(10.5, 48.5, 11.25);
+                line.Finish();
+
+                Assert.Equal("\n11.25,48.5,10.5\n", kmlFile.DocumentElement.GetElementsByTagName("coordinates")[0].InnerText);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 
