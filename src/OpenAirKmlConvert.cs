@@ -259,6 +259,7 @@ namespace Igc2GoogleEarth
             XmlElement xmlACRestricted, xmlACDanger, xmlAcA, xmlAcB, xmlAcC, xmlAcD, xmlAcE, xmlAcF, xmlAcGP, xmlAcCTR, xmlAcWaveGliding, xmlAcTmz, xmlAcFiz, xmlAcUnknown;
             string mapFilePath = null;
             string currentFile = string.Empty;
+            StreamReader textFile = null;
             try
             {
                 try
@@ -572,7 +573,7 @@ namespace Igc2GoogleEarth
                         var inputFileStream = File.Open(openAirFilePath, FileMode.Open, FileAccess.Read);
                         // Code page 1252 is single-byte, so every character read is one byte of
                         // the file. The progress estimate below relies on this.
-                        var textFile = new StreamReader(inputFileStream, Encoding.GetEncoding(1252));
+                        textFile = new StreamReader(inputFileStream, Encoding.GetEncoding(1252));
                         airspaceFiles += "\n" + Path.GetFileNameWithoutExtension(openAirFilePath);
                         this.circleDirection = 1; // Change if line nn=-1.
                         this.airwayWidth = 0d;
@@ -964,10 +965,13 @@ namespace Igc2GoogleEarth
                     // .kml is deleted once it is packed.
                     kmzFile.AddFile(kmlFilePath + ".kml", string.Empty);
                     kmzFile.Save();
+                    kmzFile.Dispose();
                     File.Delete(kmlFilePath + ".kml");
                 }
                 catch (Exception ex)
                 {
+                    mapFilePath = null; // No .kmz was written.
+
                     // An AbortException ends the conversion without any message.
                     if (!(ex is AbortException))
                     {
@@ -988,6 +992,12 @@ namespace Igc2GoogleEarth
             }
             finally
             {
+                // Closing the reader also closes its file stream, when a line has thrown.
+                if (textFile != null)
+                {
+                    textFile.Close();
+                }
+
                 // References are dropped in every case. formInfo is kept because the messages
                 // below still read CancelPressed.
                 this.asPolygonHigh = null;
@@ -1014,8 +1024,8 @@ namespace Igc2GoogleEarth
             }
 
             // formInfo is still set at this point. The calling thread clears it only after this
-            // thread has ended.
-            if (!this.formInfo.CancelPressed)
+            // thread has ended. A conversion that failed is reported as aborted.
+            if (!this.formInfo.CancelPressed && mapFilePath != null)
             {
                 DialogResult result = MessageBox.Show(
                     (fileCount > 1 ? fileCount.ToString("#,##0", CultureInfo.CurrentCulture) + " Dateien mit " : string.Empty) + lineCount.ToString("#,##0", CultureInfo.CurrentCulture) + " Zeilen konvertiert.\n\nDatei in Google Earth öffnen?\n",
@@ -1531,10 +1541,10 @@ namespace Igc2GoogleEarth
                     throw new FormatException("Format Fehler.");
                 }
 
-                // With two-digit seconds the hemisphere letter is exactly three characters past
-                // valLen, which is index 8 in "55:07:48N". In every other case the loop below
-                // scans forward from there to the first N, S, E or W.
-                char compassPoint1 = char.ToUpperInvariant(inputLine[valLen + 3]);
+                // With one digit after valLen the hemisphere letter is two characters past it,
+                // which is index 7 in "48:07.5N". In every other case the loop below scans
+                // forward from there to the first N, S, E or W.
+                char compassPoint1 = char.ToUpperInvariant(inputLine[valLen + 2]);
                 int pnt;
                 switch (compassPoint1)
                 {
@@ -1542,10 +1552,10 @@ namespace Igc2GoogleEarth
                     case 'S':
                     case 'W':
                     case 'E':
-                        pnt = valLen + 3;
+                        pnt = valLen + 2;
                         break;
                     default:
-                        pnt = valLen + 3;
+                        pnt = valLen + 2;
                         // This loop runs until a hemisphere letter turns up. Text without one past
                         // that point ends in an IndexOutOfRangeException, which the catch passes
                         // on.
@@ -1599,9 +1609,9 @@ namespace Igc2GoogleEarth
                     }
                 }
 
-                // The sign comes only from the letter. "W" and "S" make the value negative; "N"
-                // and "E" leave it positive.
-                char direction = inputLine.Substring(pnt).Trim()[0];
+                // The sign comes only from the letter, in either case. "W" and "S" make the value
+                // negative; "N" and "E" leave it positive.
+                char direction = char.ToUpperInvariant(inputLine.Substring(pnt).Trim()[0]);
                 if (direction == 'W' || direction == 'S')
                 {
                     outValue = -1.0 * outValue;

@@ -156,9 +156,20 @@ namespace Igc2GoogleEarth.Tests
 
                 string[] messages = Convert(kmzFile, null, file);
 
-                Assert.Equal("Konvertierungsfehler:\nDatei: " + file + "\nZeile: 6", messages[0]);
+                Assert.Equal(new[] { "Konvertierungsfehler:\nDatei: " + file + "\nZeile: 6", "Konvertierung abgebrochen.\n" }, messages);
                 Assert.False(File.Exists(kmzFile));
             }
+        }
+
+        [Fact]
+        public void CoordinatesWithOneDigitAfterTheMinutesAreRead()
+        {
+            int nextPosition = 0;
+
+            Assert.Equal(48 + (7.5 / 60), OpenAirKmlConvert.OpenAirCoordinate("48:07.5N 011:30:5E", ref nextPosition), 12);
+            Assert.Equal(8, nextPosition);
+            Assert.Equal(11 + (30 / 60.0) + (5 / 3600.0), OpenAirKmlConvert.OpenAirCoordinate("011:30:5E", ref nextPosition), 12);
+            Assert.Equal(9, nextPosition);
         }
 
         [Fact]
