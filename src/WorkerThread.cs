@@ -101,18 +101,27 @@ namespace Igc2GoogleEarth
             get { return this.workThread.Priority; }
             set { this.workThread.Priority = value; }
         }
+        /// <summary>
+        /// Disposes only when the thread has ended; a worker still running keeps its CancelEvent.
+        /// </summary>
         public bool Join(int millisecondsTimeout)
         {
             this.CancelEvent.Set();
             bool ret = this.workThread.Join(millisecondsTimeout);
-            this.Dispose();
+            if (ret)
+            {
+                this.Dispose();
+            }
             return ret;
         }
         public bool Join(TimeSpan timeout)
         {
             this.CancelEvent.Set();
             bool ret = this.workThread.Join(timeout);
-            this.Dispose();
+            if (ret)
+            {
+                this.Dispose();
+            }
             return ret;
         }
 
