@@ -97,7 +97,7 @@ namespace Igc2GoogleEarth
             helpProviderProxy.SetHelpNavigator(numericUpDownPort, HelpNavigator.Topic);
             helpProviderProxy.SetHelpString(numericUpDownPort, "Portnummer");
             numericUpDownPort.Location = new Point(322, 11);
-            numericUpDownPort.Maximum = new decimal(new int[] {65536, 0, 0, 0});
+            numericUpDownPort.Maximum = new decimal(new int[] {65535, 0, 0, 0});
             numericUpDownPort.Minimum = new decimal(new int[] {1, 0, 0, int.MinValue});
             numericUpDownPort.Name = "numericUpDownPort";
             numericUpDownPort.RightToLeft = RightToLeft.No;

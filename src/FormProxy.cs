@@ -24,7 +24,7 @@ namespace Igc2GoogleEarth
             helpProviderProxy.HelpNamespace = FormMain.HelpFileName;
 
             textBoxIP.Text = IP;
-            // Port must lie within the spinner's range of -1 to 65536, otherwise setting Value
+            // Port must lie within the spinner's range of -1 to 65535, otherwise setting Value
             // throws.
             numericUpDownPort.Value = Port;
             textBoxUser.Text = User;
