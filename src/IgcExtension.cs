@@ -102,7 +102,7 @@ namespace Igc2GoogleEarth
 			// AddTrackValue.
 			var simpleArrayField = this.kmlFileParent.KmlFile.CreateElement(
 				"gx:SimpleArrayField",
-				"http://www.google.com/kml/ext/2.2");
+				KmlDocument.XmlUrlGX);
 
 			simpleArrayField.SetAttribute("name", extensionType);
 			simpleArrayField.SetAttribute("type", "string");
@@ -112,7 +112,7 @@ namespace Igc2GoogleEarth
 
 			this.xmlArray = this.kmlFileParent.KmlFile.CreateElement(
 				"gx:SimpleArrayData",
-				"http://www.google.com/kml/ext/2.2");
+				KmlDocument.XmlUrlGX);
 
 			this.xmlArray.SetAttribute("name", extensionType);
 			parentSchemaData.AppendChild(xmlArray);
@@ -177,7 +177,7 @@ namespace Igc2GoogleEarth
 
 			// Values in gx:SimpleArrayData pair with track points by position, so this must be
 			// called once per point, in point order.
-			kmlFileParent.ExportElementWithPrefix(xmlArray, "gx:value", "http://www.google.com/kml/ext/2.2", value);
+			kmlFileParent.ExportElementWithPrefix(xmlArray, "gx:value", KmlDocument.XmlUrlGX, value);
 		}
 
 		/// <summary>

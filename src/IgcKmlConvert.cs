@@ -213,7 +213,7 @@ namespace Igc2GoogleEarth
 						string kmzFile = openFile.FileNames[0];
 						// Only the first selected file is offered for opening. The KMZ sits next
 						// to it and has the same base name.
-						Process.Start(Path.GetDirectoryName(kmzFile) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(kmzFile) + ".kmz");
+						Process.Start(Path.GetDirectoryName(kmzFile) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(kmzFile) + KmlDocument.FileNameExtensionZip);
 					}
 				}
 				return;
@@ -272,7 +272,7 @@ namespace Igc2GoogleEarth
 
 			convertStatus = ConversionState.OK; // Conversion IGC file into KML
 			kmzFileName = Path.GetFileNameWithoutExtension(inputFile);
-			kmlPathName = Path.GetDirectoryName(inputFile) + Path.DirectorySeparatorChar + kmzFileName + ".kml";
+			kmlPathName = Path.GetDirectoryName(inputFile) + Path.DirectorySeparatorChar + kmzFileName + KmlDocument.FileNameExtension;
 
 			try
 			{
@@ -294,8 +294,8 @@ namespace Igc2GoogleEarth
 				kmzFileName = Path.GetFileNameWithoutExtension(inputFile);
 				kmlPathName = Path.GetDirectoryName(inputFile) + Path.DirectorySeparatorChar + kmzFileName;
 				// Any KMZ left from an earlier run is removed before conversion starts.
-				if (File.Exists(kmlPathName + ".kmz"))
-					File.Delete(kmlPathName + ".kmz");
+				if (File.Exists(kmlPathName + KmlDocument.FileNameExtensionZip))
+					File.Delete(kmlPathName + KmlDocument.FileNameExtensionZip);
 
 				// Open XML output file
 				kmlFile = new KmlDocument(kmzFileName);
@@ -720,15 +720,15 @@ namespace Igc2GoogleEarth
 						// The KML must be on disk before it is added, because the zip library
 						// reads the file when Save runs. Only after that can the temporary KML be
 						// deleted.
-						kmlFile.KmlFile.Save(kmlFolder + ".kml");
+						kmlFile.KmlFile.Save(kmlFolder + KmlDocument.FileNameExtension);
 
 						// Copy glider model archive as KMZ file and add the KML document
-						File.Copy(AppDomain.CurrentDomain.BaseDirectory + Path.DirectorySeparatorChar + PrefixGliderList + gliderDisplay + ".zip", kmlPathName + ".kmz", true);
-						ZipFile kmzFile = ZipFile.Read(kmlPathName + ".kmz");
-						kmzFile.AddFile(kmlFolder + ".kml", String.Empty);
+						File.Copy(AppDomain.CurrentDomain.BaseDirectory + Path.DirectorySeparatorChar + PrefixGliderList + gliderDisplay + KmlDocument.ZipExtension, kmlPathName + KmlDocument.FileNameExtensionZip, true);
+						ZipFile kmzFile = ZipFile.Read(kmlPathName + KmlDocument.FileNameExtensionZip);
+						kmzFile.AddFile(kmlFolder + KmlDocument.FileNameExtension, String.Empty);
 						kmzFile.Save();
 						kmzFile.Dispose();
-						File.Delete(kmlFolder + ".kml");
+						File.Delete(kmlFolder + KmlDocument.FileNameExtension);
 					}
 				}
 
@@ -765,7 +765,7 @@ namespace Igc2GoogleEarth
 
 			XmlElement xmlTimeStamp = kmlFile.KmlFile.CreateElement("TimeStamp");
 			xmlPlacemark.AppendChild(xmlTimeStamp);
-			kmlFile.ExportElement(xmlTimeStamp, "when", pointTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+			kmlFile.ExportElement(xmlTimeStamp, "when", pointTime.ToString(KmlDocument.KmlDateTime, CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>

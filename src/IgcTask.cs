@@ -128,7 +128,7 @@ namespace Igc2GoogleEarth
 					folder,
 					false,
 					"Aufgabe",
-					"FlightLine",
+					IgcKmlConvert.StyleFlightLine,
 					"clampToGround",
 					"0");
 
@@ -176,7 +176,7 @@ namespace Igc2GoogleEarth
 					}
 
 					this.kmlFileParent.ExportElement(placemark, "name", waypointIdentifier);
-					this.kmlFileParent.ExportElement(placemark, "styleUrl", "#msn_sTask");
+					this.kmlFileParent.ExportElement(placemark, "styleUrl", "#msn_" + IgcKmlConvert.StyleTask);
 					this.kmlFileParent.ExportElement(placemark, "description", turnPoint[i].Name);
 
 					// Create display pyon, assume airport's are on the ground.

@@ -272,9 +272,9 @@ namespace Igc2GoogleEarth
                     // A fresh archive is required. If a file already exists at that path, the
                     // ZipFile constructor opens it, and the added .kml could collide with an entry
                     // already in it.
-                    if (File.Exists(mapFilePath + ".kmz"))
+                    if (File.Exists(mapFilePath + KmlDocument.FileNameExtensionZip))
                     {
-                        File.Delete(mapFilePath + ".kmz");
+                        File.Delete(mapFilePath + KmlDocument.FileNameExtensionZip);
                     }
 
                     this.kmlFile = new KmlDocument(outputFileBaseName);
@@ -958,15 +958,15 @@ namespace Igc2GoogleEarth
                     // The .kml name is the HTML-encoded base name, so it can differ from the .kmz
                     // name; for example "a&b" becomes "a&amp;b".
                     string kmlFilePath = Path.GetDirectoryName(mapFilePath) + Path.DirectorySeparatorChar + WebUtility.HtmlEncode(Path.GetFileNameWithoutExtension(mapFilePath));
-                    this.kmlFile.KmlFile.Save(kmlFilePath + ".kml");
+                    this.kmlFile.KmlFile.Save(kmlFilePath + KmlDocument.FileNameExtension);
 
-                    var kmzFile = new ZipFile(mapFilePath + ".kmz");
+                    var kmzFile = new ZipFile(mapFilePath + KmlDocument.FileNameExtensionZip);
                     // An empty directory path puts the .kml at the root of the archive. The loose
                     // .kml is deleted once it is packed.
-                    kmzFile.AddFile(kmlFilePath + ".kml", string.Empty);
+                    kmzFile.AddFile(kmlFilePath + KmlDocument.FileNameExtension, string.Empty);
                     kmzFile.Save();
                     kmzFile.Dispose();
-                    File.Delete(kmlFilePath + ".kml");
+                    File.Delete(kmlFilePath + KmlDocument.FileNameExtension);
                 }
                 catch (Exception ex)
                 {
@@ -1032,7 +1032,7 @@ namespace Igc2GoogleEarth
                     Program.MainForm.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                 if (result == DialogResult.Yes && mapFilePath != null)
                 {
-                    Process.Start(mapFilePath + ".kmz");
+                    Process.Start(mapFilePath + KmlDocument.FileNameExtensionZip);
                 }
             }
             else
