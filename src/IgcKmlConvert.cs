@@ -210,10 +210,10 @@ namespace Igc2GoogleEarth
 					if (response == DialogResult.Yes)
 					{
 						// Open merged file in Google Earth
-						string kmzFile = openFile.FileNames[0];
+						string igcFile = openFile.FileNames[0];
 						// Only the first selected file is offered for opening. The KMZ sits next
 						// to it and has the same base name.
-						Process.Start(Path.GetDirectoryName(kmzFile) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(kmzFile) + KmlDocument.FileNameExtensionZip);
+						Process.Start(Path.GetDirectoryName(igcFile) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(igcFile) + KmlDocument.FileNameExtensionZip);
 					}
 				}
 				return;
@@ -250,7 +250,7 @@ namespace Igc2GoogleEarth
 			DateTime flightDate = new DateTime();	// Flight date from header record
 			DateTime pointNext = new DateTime();	// Next placemark timestamp
 			double distance, verticalAngle;
-			int gradient, gs;
+			int gradient, bankAngle;
 			string igcPilot = String.Empty; // Pilot name from IGC file
 			string gliderType = String.Empty; // Glider type from IGC file
 			string gliderId = String.Empty; // Glider ID from IGC file
@@ -258,14 +258,13 @@ namespace Igc2GoogleEarth
 			string flightType = String.Empty; // Flight type from IGC file
 			string placemarkDescription;
 			bool firstRecord = true; // Valid IGC position available
-			string googleHeading, kmzFileName;
+			string flightColorHex, kmzFileName;
 			int digitalExtensionCount = 0;
 			int fixExtensionCount = 0;
 			int index;
 			IgcTask igcTask = null;
 			List<IgcExtension> digitalExtension = new List<IgcExtension>();
 			List<IgcExtension> fixExtension = new List<IgcExtension>();
-			IgcExtension pluginAccess;
 			FileStream fileStream = null;
 			StreamReader readStream = null;
 			XmlElement igcFixFolder;
@@ -276,12 +275,11 @@ namespace Igc2GoogleEarth
 
 			try
 			{
-				// Sums for linear regression of pressure altitude to GPS altitude
-				double sumLat, sumLon, sumLat2, sumLon2, sumLatLon, meanLat, meanLon;
-				// sumLat and meanLat accumulate pressure altitudes (columns 25-29), and sumLon and
-				// meanLon accumulate GPS altitudes (columns 30-34), despite their names.
-				int aCount;
-				double gpsA, gpsG;
+				// Sums for linear regression of pressure altitude (columns 25-29) to GPS altitude
+				// (columns 30-34)
+				double sumPressure, sumGps, sumPressure2, sumPressureGps, meanPressure, meanGps;
+				int altitudeCount;
+				double pressureAltitude, gpsAltitude;
 				double altitudeSlope, altitudeOffset; // Pressure altitude to GPS altitude regression
 
 				fileStream = File.Open(inputFile, FileMode.Open, FileAccess.Read);
@@ -299,11 +297,11 @@ namespace Igc2GoogleEarth
 
 				// Open XML output file
 				kmlFile = new KmlDocument(kmzFileName);
-				googleHeading = flightColor.ToString("x6", CultureInfo.InvariantCulture);
-				string kmlBackgroundColor = "ff" + googleHeading;
+				flightColorHex = flightColor.ToString("x6", CultureInfo.InvariantCulture);
+				string kmlBackgroundColor = "ff" + flightColorHex;
 				// KML colours are aabbggrr. The pilot colour is formatted as six hex digits, with
 				// alpha ff for opaque styles and 00 for the fully transparent fence line colour.
-				string kmlLineColor = "00" + googleHeading;
+				string kmlLineColor = "00" + flightColorHex;
 				kmlFile.ExportPointStyle(StylePoint, PinPoint, kmlBackgroundColor, "ffffaa55", "0.4", "0.8", "0.4", "1", kmlBackgroundColor, "5", "7f7f7f7f", "1", "1"); // IGC B records and task waypoints
 				kmlFile.ExportPointStyle(StyleTask, PinTask, kmlBackgroundColor, "ffffffff", "1", "1.3", "1", "1.3", kmlBackgroundColor, "5", "7f7f7f7f", "1", "1"); // Waypoint turn points
 				kmlFile.ExportLinePolygonStyle(StyleFlightLine, kmlBackgroundColor, "2", "00000000", "1", "1"); // Flight lines colour selected by pilot
@@ -316,43 +314,42 @@ namespace Igc2GoogleEarth
 				flightTrack = new ExportTrack(kmlFile, kmzFileName, "Flugaufzeichnung", StyleTrack, "absolute", gliderDisplay, gliderScale);
 				flightTour = new ExportTour(kmlFile, "Flugtour", "Zum Abspielen", tourRange, tourTilt);
 				igcTask = new IgcTask(kmlFile);
-				igcFixFolder = (XmlElement)kmlFile.KmlFile.CreateElement("Folder");
+				igcFixFolder = kmlFile.KmlFile.CreateElement("Folder");
 				kmlFile.DocumentElement.AppendChild(igcFixFolder);
 				kmlFile.ExportElement(igcFixFolder, "name", "Punkte");
 
 				// Sum pressure and GPS altitudes for linear regression (correction due to pilot specific altitude device calibration)
-				meanLat = meanLon = sumLat = sumLon = sumLat2 = sumLon2 = sumLatLon = 0;
-				aCount = 0;
+				meanPressure = meanGps = sumPressure = sumGps = sumPressure2 = sumPressureGps = 0;
+				altitudeCount = 0;
 				while (!readStream.EndOfStream && !formInfo.CancelPressed)
 				{
 					inputLine = readStream.ReadLine();
 					lineCount++;
 					if (inputLine.Trim().Length >= 34 && Char.ToUpperInvariant(inputLine[0]) == 'B' && Char.ToUpperInvariant(inputLine[24]) == 'A')
 					{
-						gpsG = Convert.ToDouble(inputLine.Substring(30, 5), CultureInfo.InvariantCulture);
+						gpsAltitude = Convert.ToDouble(inputLine.Substring(30, 5), CultureInfo.InvariantCulture);
 						// Fixes with a GPS altitude of zero or less are left out of the sums, so
 						// they cannot pull the fit towards zero.
-						if (gpsG > 0.0)
+						if (gpsAltitude > 0.0)
 						{
-							gpsA = Convert.ToDouble(inputLine.Substring(25, 5), CultureInfo.InvariantCulture);
-							sumLat += gpsA;
-							sumLon += gpsG;
-							sumLat2 += gpsA * gpsA;
-							sumLon2 += gpsG * gpsG;
-							sumLatLon += gpsA * gpsG;
-							aCount++;
+							pressureAltitude = Convert.ToDouble(inputLine.Substring(25, 5), CultureInfo.InvariantCulture);
+							sumPressure += pressureAltitude;
+							sumGps += gpsAltitude;
+							sumPressure2 += pressureAltitude * pressureAltitude;
+							sumPressureGps += pressureAltitude * gpsAltitude;
+							altitudeCount++;
 						}
 					}
 				}
 				// At least two usable fixes are needed for a fit. Otherwise pressure altitude is
 				// used unchanged apart from altitudeCorrection.
-				if (aCount > 1)
+				if (altitudeCount > 1)
 				{
 					// Do linear regression
-					meanLat = sumLat / aCount;
-					meanLon = sumLon / aCount;
-					double sdx = (sumLat2 / aCount) - (meanLat * meanLat);
-					double sdxy = (sumLatLon / aCount) - (meanLat * meanLon);
+					meanPressure = sumPressure / altitudeCount;
+					meanGps = sumGps / altitudeCount;
+					double sdx = (sumPressure2 / altitudeCount) - (meanPressure * meanPressure);
+					double sdxy = (sumPressureGps / altitudeCount) - (meanPressure * meanGps);
 					// When every pressure altitude is equal, the variance is zero and the slope
 					// would divide by zero. The identity mapping (slope 1, offset 0) is used
 					// instead.
@@ -363,7 +360,7 @@ namespace Igc2GoogleEarth
 						// sdx = 250000 and sdxy = 250000, so the slope is 1.0 and the offset is
 						// 100.
 						altitudeSlope = sdxy / sdx; // Change in GPS altitude per pressure altitude
-						altitudeOffset = meanLon - altitudeSlope * meanLat; // GPS altitude at zero pressure altitude
+						altitudeOffset = meanGps - altitudeSlope * meanPressure; // GPS altitude at zero pressure altitude
 					}
 					else
 					{
@@ -484,7 +481,7 @@ namespace Igc2GoogleEarth
 
 										// Calculate difference between prevailing course and current course heading [0:ahead (0)...180:straight turn (+-180)...359:ahead (0)]
 										verticalAngle = EarthCalculation.CourseDifference(trackThis.Heading, trackLast.Heading);
-										dynamic vaSign = Math.Sign(verticalAngle);
+										int vaSign = Math.Sign(verticalAngle);
 										// After this step, 180 means straight ahead and values
 										// towards 0 mean a sharper reversal. The sign of the turn
 										// is kept in vaSign.
@@ -515,22 +512,22 @@ namespace Igc2GoogleEarth
 											if (radius > MinimumTurnRadius)
 											{
 												// speed * speed / (9.80665 * radius) = lift / gravity = tangent(angle to horizontal) = vertical angle
-												gs = (int)vaSign * (int)Math.Round(Math.Atan(speed * speed / (Gravity * radius)) / DegreesToRadians);
+												bankAngle = vaSign * (int)Math.Round(Math.Atan(speed * speed / (Gravity * radius)) / DegreesToRadians);
 											}
 											else
 											{
 												// Very tight arcs are capped at 89 degrees instead
 												// of evaluating the formula.
-												gs = vaSign * 89;
+												bankAngle = vaSign * 89;
 											}
 										}
 										else
 										{
-											gs = 0;
+											bankAngle = 0;
 										}
 
 										// Track timestamp and position
-										flightTrack.AddPoint(trackLast.Altitude, trackLast.Latitude, trackLast.Longitude, (int)Math.Round(trackThis.Heading), gradient, gs, trackLast.FixTime);
+										flightTrack.AddPoint(trackLast.Altitude, trackLast.Latitude, trackLast.Longitude, (int)Math.Round(trackThis.Heading), gradient, bankAngle, trackLast.FixTime);
 
 										// Tour playback content
 										flightTour.AddPoint(trackThis.Heading, trackLast.Latitude, trackLast.Longitude, trackLast.Altitude, trackLast.FixTime);
@@ -572,8 +569,7 @@ namespace Igc2GoogleEarth
 											// Display value from J record
 											for (index = 0; index < fixExtensionCount; index++)
 											{
-												pluginAccess = fixExtension[index];
-												userDefined = pluginAccess.ExtensionValue;
+												userDefined = fixExtension[index].ExtensionValue;
 												if (userDefined.Length > 0)
 												{
 													placemarkDescription += "\n" + userDefined;
@@ -716,19 +712,19 @@ namespace Igc2GoogleEarth
 					if (kmlPathName != null)
 					{
 						// Use input path of input file; save as XML document
-						string kmlFolder = Path.GetDirectoryName(kmlPathName) + Path.DirectorySeparatorChar + WebUtility.HtmlEncode(Path.GetFileNameWithoutExtension(kmlPathName));
+						string kmlFilePath = Path.GetDirectoryName(kmlPathName) + Path.DirectorySeparatorChar + WebUtility.HtmlEncode(Path.GetFileNameWithoutExtension(kmlPathName));
 						// The KML must be on disk before it is added, because the zip library
 						// reads the file when Save runs. Only after that can the temporary KML be
 						// deleted.
-						kmlFile.KmlFile.Save(kmlFolder + KmlDocument.FileNameExtension);
+						kmlFile.KmlFile.Save(kmlFilePath + KmlDocument.FileNameExtension);
 
 						// Copy glider model archive as KMZ file and add the KML document
 						File.Copy(AppDomain.CurrentDomain.BaseDirectory + Path.DirectorySeparatorChar + PrefixGliderList + gliderDisplay + KmlDocument.ZipExtension, kmlPathName + KmlDocument.FileNameExtensionZip, true);
 						ZipFile kmzFile = ZipFile.Read(kmlPathName + KmlDocument.FileNameExtensionZip);
-						kmzFile.AddFile(kmlFolder + KmlDocument.FileNameExtension, String.Empty);
+						kmzFile.AddFile(kmlFilePath + KmlDocument.FileNameExtension, String.Empty);
 						kmzFile.Save();
 						kmzFile.Dispose();
-						File.Delete(kmlFolder + KmlDocument.FileNameExtension);
+						File.Delete(kmlFilePath + KmlDocument.FileNameExtension);
 					}
 				}
 
