@@ -11,7 +11,7 @@ namespace Igc2GoogleEarth
         private ProgressBar progressBarConvert;
         private PictureBox pictureBoxProgress;
         private Label labelComment;
-        private HelpProvider HelpProviderProgress;
+        private HelpProvider helpProviderProgress;
         private ToolTip toolTipProgress;
 
         protected override void Dispose(bool disposing)
@@ -30,19 +30,19 @@ namespace Igc2GoogleEarth
             buttonCancel = new Button();
             progressBarConvert = new ProgressBar();
             labelComment = new Label();
-            HelpProviderProgress = new HelpProvider();
+            helpProviderProgress = new HelpProvider();
             pictureBoxProgress = new PictureBox();
             toolTipProgress = new ToolTip(components);
 
             ((ISupportInitialize)pictureBoxProgress).BeginInit();
             SuspendLayout();
 
-            HelpProviderProgress.SetHelpKeyword(buttonCancel, "fortschrittsfenster.htm#id_1");
-            HelpProviderProgress.SetHelpNavigator(buttonCancel, HelpNavigator.Topic);
-            HelpProviderProgress.SetHelpString(buttonCancel, "Datei-Konvertierung abbrechen");
+            helpProviderProgress.SetHelpKeyword(buttonCancel, "fortschrittsfenster.htm#id_1");
+            helpProviderProgress.SetHelpNavigator(buttonCancel, HelpNavigator.Topic);
+            helpProviderProgress.SetHelpString(buttonCancel, "Datei-Konvertierung abbrechen");
             buttonCancel.Location = new Point(100, 200);
             buttonCancel.Name = "buttonCancel";
-            HelpProviderProgress.SetShowHelp(buttonCancel, true);
+            helpProviderProgress.SetShowHelp(buttonCancel, true);
             buttonCancel.Size = new Size(90, 25);
             buttonCancel.TabIndex = 2;
             buttonCancel.Text = "Abbrechen";
@@ -51,10 +51,10 @@ namespace Igc2GoogleEarth
             buttonCancel.UseWaitCursor = true;
             buttonCancel.Click += ButtonCancel_Click;
 
-            HelpProviderProgress.SetHelpString(progressBarConvert, "Fortschritt der Programmierung");
+            helpProviderProgress.SetHelpString(progressBarConvert, "Fortschritt der Programmierung");
             progressBarConvert.Location = new Point(12, 140);
             progressBarConvert.Name = "progressBarConvert";
-            HelpProviderProgress.SetShowHelp(progressBarConvert, true);
+            helpProviderProgress.SetShowHelp(progressBarConvert, true);
             progressBarConvert.Size = new Size(272, 25);
             progressBarConvert.TabIndex = 1;
             toolTipProgress.SetToolTip(progressBarConvert, "Fortschritt der Programmierung");
@@ -87,14 +87,14 @@ namespace Igc2GoogleEarth
             Cursor = Cursors.WaitCursor;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             HelpButton = true;
-            HelpProviderProgress.SetHelpKeyword(this, "fortschrittsfenster.htm");
-            HelpProviderProgress.SetHelpNavigator(this, HelpNavigator.Topic);
-            HelpProviderProgress.SetHelpString(this, "Fortschrittsfenster");
+            helpProviderProgress.SetHelpKeyword(this, "fortschrittsfenster.htm");
+            helpProviderProgress.SetHelpNavigator(this, HelpNavigator.Topic);
+            helpProviderProgress.SetHelpString(this, "Fortschrittsfenster");
             Icon = (Icon)resources.GetObject("$this.Icon");
             MaximizeBox = false;
             MinimizeBox = false;
             Name = "FormProgress";
-            HelpProviderProgress.SetShowHelp(this, true);
+            helpProviderProgress.SetShowHelp(this, true);
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterScreen;
             Text = "Google Earth konvertieren";

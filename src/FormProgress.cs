@@ -34,7 +34,7 @@ namespace Igc2GoogleEarth
 
         private void FormProgress_Load(object sender, EventArgs e)
         {
-            HelpProviderProgress.HelpNamespace = FormMain.HelpFileName;
+            helpProviderProgress.HelpNamespace = FormMain.HelpFileName;
         }
 
         // Schließen -----------------------------------------------------------------------------------------

@@ -98,14 +98,14 @@ namespace Igc2GoogleEarth
 			else
 			{
 				// normal task waypoint.
-				var turnPoint = new TurnPointStructure();
+				var wayPoint = new TurnPointStructure();
 
-				turnPoint.Latitude = IgcKmlConvert.IgcLatitude(inputStr.Substring(1));
-				turnPoint.Longitude = IgcKmlConvert.IgcLongitude(inputStr.Substring(9));
-				turnPoint.Name = inputStr.Substring(18).Trim();
+				wayPoint.Latitude = IgcKmlConvert.IgcLatitude(inputStr.Substring(1));
+				wayPoint.Longitude = IgcKmlConvert.IgcLongitude(inputStr.Substring(9));
+				wayPoint.Name = inputStr.Substring(18).Trim();
 
 				// Add to turn point collection
-				this.turnPoint.Add(turnPoint);
+				this.turnPoint.Add(wayPoint);
 				turnPointNumber++;
 			}
 		}

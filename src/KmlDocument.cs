@@ -167,14 +167,14 @@ namespace Igc2GoogleEarth
             styleElement.SetAttribute("id", id);
             this.DocumentElement.AppendChild(styleElement);
 
-            XmlElement skipLablesStyle = this.KmlFile.CreateElement("IconStyle");
-            styleElement.AppendChild(skipLablesStyle);
-            this.ExportElement(skipLablesStyle, "color", "ffffffff");
-            this.ExportElement(skipLablesStyle, "scale", "0.1");
+            XmlElement iconStyle = this.KmlFile.CreateElement("IconStyle");
+            styleElement.AppendChild(iconStyle);
+            this.ExportElement(iconStyle, "color", "ffffffff");
+            this.ExportElement(iconStyle, "scale", "0.1");
 
-            XmlElement skipLablesIcon = this.KmlFile.CreateElement("Icon");
-            skipLablesStyle.AppendChild(skipLablesIcon);
-            this.ExportElement(skipLablesIcon, "href", "http://maps.google.com/mapfiles/kml/shapes/track.png");
+            XmlElement iconElement = this.KmlFile.CreateElement("Icon");
+            iconStyle.AppendChild(iconElement);
+            this.ExportElement(iconElement, "href", "http://maps.google.com/mapfiles/kml/shapes/track.png");
 
             XmlElement labelStyle = this.KmlFile.CreateElement("LabelStyle");
             styleElement.AppendChild(labelStyle);
