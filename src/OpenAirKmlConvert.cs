@@ -19,7 +19,7 @@ namespace Igc2GoogleEarth
         /// <summary>
         /// Angle in degrees between generated arc points, used by DA, DB and DC.
         /// </summary>
-        private const int CircleStep = 5; // Degrees in a circle quadrant.
+        private const int CircleStep = 5;
         private const string StylePoint = "sAir";
         private const string PinPoint = "http://maps.google.com/mapfiles/kml/shapes/shaded_dot.png";
         private const string ACStyleA = "AsA"; // Color Red.
@@ -285,14 +285,14 @@ namespace Igc2GoogleEarth
                         "ff007f7f",                        // Opaque cyan Icon color ABGR.
                         "ff007f7f",                        // Opaque cyan Label color ABGR
                         "1",                               // Icon scale.
-                        "1.3",                             // Icon heading in degrees.
-                        "0,8",                             // Icon x,y pivot.
-                        "1.3",                             // Label scale.
+                        "1.3",                             // Icon scale highlighted.
+                        "0,8",                             // Label scale.
+                        "1.3",                             // Label scale highlighted.
                         "ff007f7f",                        // Line color ABGR.
                         "5",                               // Line width.
                         OpenAirKmlConvert.ACTransparentUndefined, // Transparent poly color ABGR.
-                        "1",                               // Line visible Boolean.
-                        "1"                                // Polygon visible Boolean.
+                        "1",                               // Polygon visible Boolean.
+                        "1"                                // Line visible Boolean.
                     );
 
                     Debug.WriteLine("Create AirSpaceStyle #" + OpenAirKmlConvert.ACStyleR);
@@ -615,7 +615,7 @@ namespace Igc2GoogleEarth
                             string keyWord = fileLine.Substring(0, 2).ToUpperInvariant();
                             switch (keyWord)
                             {
-                                case "AC": // Aircraft restrictions...
+                                case "AC": // Airspace class...
                                     // Every header line first closes an open airspace, so the
                                     // previous airspace is exported with its own header values
                                     // before they are overwritten. All header lines of an airspace
@@ -631,8 +631,8 @@ namespace Igc2GoogleEarth
                                         // shares the class D style and folder, and any class not
                                         // listed falls into the "Andere" folder with the grey
                                         // style.
-                                        case "R":      // // Restricted / Prohibited.
-                                        case "P":      // // Restricted / Prohibited.
+                                        case "R":      // Restricted / Prohibited.
+                                        case "P":      // Restricted / Prohibited.
                                             this.airspaceStyle = OpenAirKmlConvert.ACStyleR;
                                             this.xmlACTypeCurrent = xmlACRestricted;
                                             break;
@@ -693,12 +693,12 @@ namespace Igc2GoogleEarth
 
                                     break;
 
-                                case "AN": // Aircraft restrictions...
+                                case "AN": // Airspace name...
                                     this.HeaderFinish();
                                     this.recordAN = fileLine.Substring(2).Trim();
                                     break;
 
-                                case "AL": // Aircraft restrictions low...
+                                case "AL": // Airspace floor...
                                     this.HeaderFinish();
                                     this.recordAL.Txt = fileLine.Substring(2).Trim();
                                     // recordAL is a struct field, so ref passes its own members
@@ -706,13 +706,13 @@ namespace Igc2GoogleEarth
                                     OpenAirKmlConvert.HeightDecode(this.recordAL.Txt, lineNumber, ref this.recordAL.Height, ref this.recordAL.Mode);
                                     break;
 
-                                case "AH": // Aircraft restrictions high...
+                                case "AH": // Airspace ceiling...
                                     this.HeaderFinish();
                                     this.recordAH.Txt = fileLine.Substring(2).Trim();
                                     OpenAirKmlConvert.HeightDecode(this.recordAH.Txt, lineNumber, ref this.recordAH.Height, ref this.recordAH.Mode);
                                     break;
 
-                                case "AT": // Aircraft restrictions label...
+                                case "AT": // Airspace label position...
                                     // An AT line is not read any further, but it still closes an
                                     // open airspace.
                                     this.HeaderFinish();
@@ -975,17 +975,6 @@ namespace Igc2GoogleEarth
                     // An AbortException ends the conversion without any message.
                     if (!(ex is AbortException))
                     {
-                        string errorMessage = "Konvertierungsfehler:\n" + ex.Message;
-                        if (ex.Source.Length > 0)
-                        {
-                            errorMessage = errorMessage + "\nQuelle: " + ex.Source;
-                        }
-
-                        if (ex.StackTrace.Length > 0)
-                        {
-                            errorMessage = errorMessage + "\nAufrufliste: " + ex.StackTrace;
-                        }
-
                         MessageBox.Show("Konvertierungsfehler:\nDatei: " + currentFile + "\nZeile: " + lineNumber.ToString("#,##0", CultureInfo.CurrentCulture), Program.MainForm.Text, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                     }
                 }
@@ -1401,7 +1390,7 @@ namespace Igc2GoogleEarth
                                     heightMode = "clampToGround";
                                     break;
                                 case "MSL":
-                                    height = 0; // // Absolute for OpenAir format files before 2011 and google earth flattens ground (negative) height.
+                                    height = 0; // Absolute for OpenAir format files before 2011 and google earth flattens ground (negative) height.
                                     heightMode = "absolute";
                                     break;
                                 default:
