@@ -1287,7 +1287,7 @@ namespace Igc2GoogleEarth
             var tokenList = new List<TypeToken>();
             int inpLength = inputStr.Length - 1;
             int strPos = 0;
-            int tncount = 0;
+            int tokenCount = 0;
             // Splits the text into runs of digits and runs of other characters; blanks only
             // separate. "FL95" and "FL 95" both give "FL" and "95", and "2000ft AMSL" gives
             // "2000", "ft" and "AMSL". A decimal point is not a digit, so "1500.5" becomes three
@@ -1300,11 +1300,11 @@ namespace Igc2GoogleEarth
                     continue;
                 }
 
-                var toks = default(TypeToken);
-                ++tncount;
+                var token = default(TypeToken);
+                ++tokenCount;
                 if (inputStr[strPos] >= '0' && inputStr[strPos] <= '9')
                 {
-                    toks.NumericFlag = true;
+                    token.NumericFlag = true;
                     for (; inpLength >= strPos; ++strPos)
                     {
                         char ch = inputStr[strPos];
@@ -1313,25 +1313,25 @@ namespace Igc2GoogleEarth
                             break;
                         }
 
-                        toks.TypeText = toks.TypeText + ch;
+                        token.TypeText = token.TypeText + ch;
                     }
                 }
                 else
                 {
-                    toks.NumericFlag = false;
+                    token.NumericFlag = false;
                     for (; inpLength >= strPos; ++strPos)
                     {
-                        char ch2 = inputStr[strPos];
-                        if ((ch2 >= '0' && ch2 <= '9') || ch2 == ' ')
+                        char ch = inputStr[strPos];
+                        if ((ch >= '0' && ch <= '9') || ch == ' ')
                         {
                             break;
                         }
 
-                        toks.TypeText = toks.TypeText + ch2;
+                        token.TypeText = token.TypeText + ch;
                     }
                 }
 
-                tokenList.Add(toks);
+                tokenList.Add(token);
             }
 
             // These defaults stand whenever none of the forms below sets a value.
@@ -1339,7 +1339,7 @@ namespace Igc2GoogleEarth
             heightMode = "absolute";
 
             // A blank text yields no tokens. It is reported and decodes to 0 m absolute.
-            if (tncount > 0)
+            if (tokenCount > 0)
             {
                 // *** Valid format ***.
                 if (!tokenList[0].NumericFlag)
@@ -1348,7 +1348,7 @@ namespace Igc2GoogleEarth
                     if (tokenList[0].TypeText.ToUpperInvariant() == "FL")
                     {
                         // *** FLnnn ***
-                        if (tncount == 2)
+                        if (tokenCount == 2)
                         {
                             if (tokenList[1].NumericFlag)
                             {
@@ -1376,7 +1376,7 @@ namespace Igc2GoogleEarth
                     }
                     else
                     {
-                        if (tncount == 1)
+                        if (tokenCount == 1)
                         {
                             switch (tokenList[0].TypeText.ToUpperInvariant())
                             {
@@ -1411,10 +1411,10 @@ namespace Igc2GoogleEarth
                 else
                 {
                     // *** First element is a number ***
-                    int dimPoint = 1;
+                    int referenceIndex = 1;
                     // A lone number is read as metres above mean sea level. This differs from a
                     // number followed by more tokens, which defaults to feet.
-                    if (tncount == 1)
+                    if (tokenCount == 1)
                     {
                         height = (int)Math.Round(Convert.ToDouble(tokenList[0].TypeText, CultureInfo.InvariantCulture));
                         heightMode = "absolute";
@@ -1424,7 +1424,7 @@ namespace Igc2GoogleEarth
                     {
                         height = (int)Math.Round(Convert.ToDouble(tokenList[0].TypeText, CultureInfo.InvariantCulture));
                         heightMode = "absolute";
-                        dimPoint = 2;
+                        referenceIndex = 2;
                     }
                     else
                     {
@@ -1435,13 +1435,13 @@ namespace Igc2GoogleEarth
                         heightMode = "absolute";
                         if (tokenList[1].TypeText.ToUpperInvariant() == "FT" || tokenList[1].TypeText.ToUpperInvariant() == "F")
                         {
-                            dimPoint = 2;
+                            referenceIndex = 2;
                         }
                     }
 
-                    if (dimPoint < tncount)
+                    if (referenceIndex < tokenCount)
                     {
-                        switch (tokenList[dimPoint].TypeText.ToUpperInvariant())
+                        switch (tokenList[referenceIndex].TypeText.ToUpperInvariant())
                         {
                             case "AGL":
                             case "GND":
@@ -1472,7 +1472,7 @@ namespace Igc2GoogleEarth
 
                         // Tokens after the reference word only raise a warning; the decoded height
                         // and mode are kept.
-                        if (dimPoint + 1 != tncount)
+                        if (referenceIndex + 1 != tokenCount)
                         {
                             MessageBox.Show(
                                 "Höhen-Format - Zu viele Elemente: " + inputStr + "\nZeile: " + currentFileLine.ToString("#,##0", CultureInfo.CurrentCulture),
@@ -1567,15 +1567,15 @@ namespace Igc2GoogleEarth
                 nextPosition = pnt + 1 + stripLen;
 
                 int valDegree = Convert.ToInt32(inputLine.Substring(0, colonLoc), CultureInfo.InvariantCulture);
-                double valRest1;
+                double minutes;
                 if (decimalMinutes)
                 {
                     // ddd:mm.mmm**
-                    valRest1 = Convert.ToDouble(inputLine.Substring(colonLoc + 1, pnt - colonLoc - 1), CultureInfo.InvariantCulture);
+                    minutes = Convert.ToDouble(inputLine.Substring(colonLoc + 1, pnt - colonLoc - 1), CultureInfo.InvariantCulture);
                     // Minutes outside 0 to 65 are treated as a format error.
-                    if (valRest1 >= 0 && valRest1 <= 65)
+                    if (minutes >= 0 && minutes <= 65)
                     {
-                        outValue = valDegree + (valRest1 / 60.0);
+                        outValue = valDegree + (minutes / 60.0);
                     }
                     else
                     {
@@ -1585,12 +1585,12 @@ namespace Igc2GoogleEarth
                 else
                 {
                     // ddd:mm:ss**
-                    valRest1 = Convert.ToDouble(inputLine.Substring(colonLoc + 1, valLen - colonLoc - 1), CultureInfo.InvariantCulture);
-                    double valRest2 = Convert.ToDouble(inputLine.Substring(valLen + 1, pnt - valLen - 1), CultureInfo.InvariantCulture);
+                    minutes = Convert.ToDouble(inputLine.Substring(colonLoc + 1, valLen - colonLoc - 1), CultureInfo.InvariantCulture);
+                    double seconds = Convert.ToDouble(inputLine.Substring(valLen + 1, pnt - valLen - 1), CultureInfo.InvariantCulture);
                     // The same 0 to 65 limit applies to both minutes and seconds.
-                    if (valRest1 >= 0 && valRest1 <= 65 && valRest2 >= 0 && valRest2 <= 65)
+                    if (minutes >= 0 && minutes <= 65 && seconds >= 0 && seconds <= 65)
                     {
-                        outValue = valDegree + (valRest1 / 60.0) + (valRest2 / 3600.0);
+                        outValue = valDegree + (minutes / 60.0) + (seconds / 3600.0);
                     }
                     else
                     {
