@@ -231,8 +231,7 @@ namespace Igc2GoogleEarth
 
 		private void IgcKmlFileConvertThread()
 		{
-			// Equal to π / 180.
-			const double DegreesToRadians = 0.017453292519943295;
+			const double DegreesToRadians = Math.PI / 180.0;
 			// Used with relativeToGround, so the ground line sits 10 m above the terrain.
 			const double GroundAltitude = 10.0;
 			const double MinimumTurnDistance = 0.001;
