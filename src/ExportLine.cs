@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Text;
 using System.Xml;
 
@@ -66,7 +65,7 @@ namespace Igc2GoogleEarth
 		{
 			// KML expects longitude before latitude, and each point starts on its own line. Two
 			// points give "\n8.5,47.3,10\n9.1,47.0,10" before Finish.
-			this.coordinateText.Append("\n" + KmlDocument.CalculateGoogleCoordinate(longitude) + "," + KmlDocument.CalculateGoogleCoordinate(latitude) + "," + height.ToString(CultureInfo.InvariantCulture));
+			this.coordinateText.Append("\n" + KmlDocument.CalculateGoogleCoordinate(longitude) + "," + KmlDocument.CalculateGoogleCoordinate(latitude) + "," + KmlDocument.CalculateGoogleCoordinate(height));
 		}
 
 		/// <summary>
