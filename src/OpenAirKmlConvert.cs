@@ -1019,7 +1019,7 @@ namespace Igc2GoogleEarth
                 DialogResult result = MessageBox.Show(
                     (fileCount > 1 ? fileCount.ToString("#,##0", CultureInfo.CurrentCulture) + " Dateien mit " : string.Empty) + lineCount.ToString("#,##0", CultureInfo.CurrentCulture) + " Zeilen konvertiert.\n\nDatei in Google Earth öffnen?\n",
                     Program.MainForm.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
-                if (result == DialogResult.Yes && mapFilePath != null)
+                if (result == DialogResult.Yes)
                 {
                     Process.Start(mapFilePath + KmlDocument.FileNameExtensionZip);
                 }
