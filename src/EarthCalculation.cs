@@ -8,7 +8,7 @@ namespace Igc2GoogleEarth
     internal static class EarthCalculation
     {
         private const double EarthRadius = 6371000.0; // Mean earth radius in metres.
-        private const double DegreesToRadians = Math.PI / 180.0;
+        internal const double DegreesToRadians = Math.PI / 180.0;
 
         /// <summary>
         /// Distance between two points (haversine formula).

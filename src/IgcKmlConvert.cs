@@ -231,7 +231,6 @@ namespace Igc2GoogleEarth
 
 		private void IgcKmlFileConvertThread()
 		{
-			const double DegreesToRadians = Math.PI / 180.0;
 			// Used with relativeToGround, so the ground line sits 10 m above the terrain.
 			const double GroundAltitude = 10.0;
 			const double MinimumTurnDistance = 0.001;
@@ -465,7 +464,7 @@ namespace Igc2GoogleEarth
 										if (distance > MinimumTurnDistance)
 										{
 											// Gradient = Atan(altitude change / horizontal distance)
-											gradient = (int)Math.Round(Math.Atan((trackThis.Altitude - trackLast.Altitude) / distance) / DegreesToRadians);
+											gradient = (int)Math.Round(Math.Atan((trackThis.Altitude - trackLast.Altitude) / distance) / EarthCalculation.DegreesToRadians);
 										}
 										else
 										{
@@ -500,7 +499,7 @@ namespace Igc2GoogleEarth
 											double speed = distance / (trackThis.FixTime - trackLast.FixTime).TotalSeconds;
 
 											// Horizontal radius from speed, vertical angle and gravity in meters
-											double radius = distance / (2.0 * Math.Cos(DegreesToRadians * verticalAngle / 2.0)); // Radius of vertical and horizontal forces at right angle to the glider
+											double radius = distance / (2.0 * Math.Cos(EarthCalculation.DegreesToRadians * verticalAngle / 2.0)); // Radius of vertical and horizontal forces at right angle to the glider
 											// This is the radius of the arc through both fixes,
 											// from the chord length and the change in heading.
 											// Example: a 60 degree course change gives
@@ -511,7 +510,7 @@ namespace Igc2GoogleEarth
 											if (radius > MinimumTurnRadius)
 											{
 												// speed * speed / (9.80665 * radius) = lift / gravity = tangent(angle to horizontal) = vertical angle
-												bankAngle = vaSign * (int)Math.Round(Math.Atan(speed * speed / (Gravity * radius)) / DegreesToRadians);
+												bankAngle = vaSign * (int)Math.Round(Math.Atan(speed * speed / (Gravity * radius)) / EarthCalculation.DegreesToRadians);
 											}
 											else
 											{
